@@ -179,6 +179,7 @@ public class Stack : MonoBehaviour {
 
 		// Reset high count, tile speed and tile transition
 		highCount = 0;
+		tileSpeed = INIT_TILE_SPEED;
 		comboCount = 0;
 		tileTransition = 0f;
 		comboSpeed = 0f;
