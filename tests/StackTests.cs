@@ -95,15 +95,16 @@ public class StackTests {
 		Assert.All(stack.particles, particles => Assert.Equal(28, particles.particleCount));
 		Assert.Equal(1, Count("combo sound 1"));
 
-		// A cut on z ends the run; ten exact taps follow, each at the speed the run has reached.
+		// Cuts on z and x end the run; nine exact taps follow, each at the speed the run has reached.
 		Drop(0.4f, onZ: true, speed: 2.05f);
-		foreach (float speed in new float[] { 2f, 2.05f, 2.1f, 2.1f, 2.2f, 2.2f, 2.4f, 2.4f, 2.7f, 2.7f }) {
+		Drop(0.3f);
+		foreach (float speed in new float[] { 2f, 2.05f, 2.1f, 2.1f, 2.2f, 2.2f, 2.4f, 2.5f, 2.7f }) {
 			Drop(0f, speed: speed);
 		}
-		Assert.Equal("(3.50, 1.00, 3.35)", Tile(3).localScale.ToString());
-		Assert.Equal("(3.50, 1.00, 3.50)", Tile(1).localScale.ToString());
-		Assert.Equal(1, Count("grow sound"));
-		Assert.Equal(1, Count("combo sound 10"));
+		Assert.Equal("(3.20, 1.00, 3.35)", Tile(3).localScale.ToString());
+		Assert.Equal("(3.45, 1.00, 3.50)", Tile(1).localScale.ToString());
+		Assert.Equal(2, Count("grow sound"));
+		Assert.Equal(1, Count("combo sound 9"));
 	}
 
 	[Fact]
