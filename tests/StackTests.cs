@@ -22,7 +22,7 @@ public class StackTests {
 		stack.SendMessage("Start");
 	}
 
-	// Swings the tile by offset from the tile below (along x on odd taps, z on even), then taps.
+	// Swings the tile by offset from the tile below, along x or, with onZ, along z, then taps.
 	private void Drop(float offset, bool onZ = false, float speed = 2f) {
 		Host.Frame(stack, (float)Math.Acos((onZ ? offset : -offset) / 4.2f) / speed);
 		Host.Frame(stack, 0f, tap: true);
