@@ -44,7 +44,7 @@ public class Stack : MonoBehaviour {
 
 	private float initCameraSize;
 	private float tileSpeed = INIT_TILE_SPEED;
-	private int crubbleIndex;
+	private int rubbleIndex;
 	private Transform currTransform;
 	private ArrayList stack;
 
@@ -58,7 +58,7 @@ public class Stack : MonoBehaviour {
 	private float tileTransition;
 	private float comboSpeed;
 	private float highSpeed;
-	private GameObject[] crubbles;
+	private GameObject[] rubbles;
 	private bool isShowingFullAd;
 
 	private void Awake() {
@@ -73,7 +73,7 @@ public class Stack : MonoBehaviour {
 		initCameraSize = mainCamera.orthographicSize;
 
 		stack = new ArrayList();
-		CreateCrubbles();
+		CreateRubbles();
 		FitBackgroundToCamera();
 		ColorMesh(foundation.GetComponent<MeshFilter>().mesh, GetTileColor());
 		ShowMainMenu();
@@ -114,21 +114,21 @@ public class Stack : MonoBehaviour {
 		UpdateCamera();
 	}
 
-	private void CreateCrubbles() {
-		GameObject crubbleA = GameObject.CreatePrimitive(PrimitiveType.Cube);
-		crubbleA.AddComponent<Rigidbody>();
-		crubbleA.GetComponent<MeshRenderer>().material = stackMaterial;
+	private void CreateRubbles() {
+		GameObject rubbleA = GameObject.CreatePrimitive(PrimitiveType.Cube);
+		rubbleA.AddComponent<Rigidbody>();
+		rubbleA.GetComponent<MeshRenderer>().material = stackMaterial;
 
-		GameObject crubbleB = GameObject.CreatePrimitive(PrimitiveType.Cube);
-		crubbleB.AddComponent<Rigidbody>();
-		crubbleB.GetComponent<MeshRenderer>().material = stackMaterial;
+		GameObject rubbleB = GameObject.CreatePrimitive(PrimitiveType.Cube);
+		rubbleB.AddComponent<Rigidbody>();
+		rubbleB.GetComponent<MeshRenderer>().material = stackMaterial;
 
-		GameObject crubbleC = GameObject.CreatePrimitive(PrimitiveType.Cube);
-		crubbleC.AddComponent<Rigidbody>();
-		crubbleC.GetComponent<MeshRenderer>().material = stackMaterial;
+		GameObject rubbleC = GameObject.CreatePrimitive(PrimitiveType.Cube);
+		rubbleC.AddComponent<Rigidbody>();
+		rubbleC.GetComponent<MeshRenderer>().material = stackMaterial;
 
-		crubbles = new GameObject[] { crubbleA, crubbleB, crubbleC };
-		InitCrubblePosition();
+		rubbles = new GameObject[] { rubbleA, rubbleB, rubbleC };
+		InitRubblePosition();
 	}
 
 	public void ShowMainMenu() {
@@ -164,7 +164,7 @@ public class Stack : MonoBehaviour {
 		isGameOver = true;
 		endScreenPanel.SetActive(true);
 
-		InitCrubblePosition();
+		InitRubblePosition();
 		EndCamera();
 		ShowHighscore();
 
@@ -184,7 +184,7 @@ public class Stack : MonoBehaviour {
 		tileTransition = 0f;
 		comboSpeed = 0f;
 		highSpeed = 0f;
-		crubbleIndex = 0;
+		rubbleIndex = 0;
 		// Starts at 1 because the foundation took colour 0 in Start.
 		colorIndex = 1;
 		isMovingOnX = true;
@@ -215,9 +215,9 @@ public class Stack : MonoBehaviour {
 		backgroundParticles.transform.position = initBackgroundParticlesPosition;
 	}
 
-	private void InitCrubblePosition() {
+	private void InitRubblePosition() {
 		int index = 0;
-		foreach (GameObject obj in crubbles) {
+		foreach (GameObject obj in rubbles) {
 			// Parks the pooled cubes out of view, 10 units apart on x.
 			obj.transform.position = new Vector3(10 * index, -30, 0);
 			index++;
@@ -250,7 +250,7 @@ public class Stack : MonoBehaviour {
 	private void CreateRubble(Vector3 position, Vector3 scale) {
 		// Three rubble cubes are reused in turn, so the oldest cut piece is pulled back when a
 		// fourth is needed.
-		GameObject rubble = crubbles[crubbleIndex];
+		GameObject rubble = rubbles[rubbleIndex];
 		Rigidbody rigid = rubble.GetComponent<Rigidbody>();
 
 		// Velocity and rotation are cleared because a reused cube keeps them from its last fall.
@@ -262,9 +262,9 @@ public class Stack : MonoBehaviour {
 
 		ColorMesh(rubble.GetComponent<MeshFilter>().mesh, currColor);
 
-		crubbleIndex++;
-		if (crubbleIndex > 2) {
-			crubbleIndex = 0;
+		rubbleIndex++;
+		if (rubbleIndex > 2) {
+			rubbleIndex = 0;
 		}
 	}
 
