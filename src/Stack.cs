@@ -274,9 +274,9 @@ public class Stack : MonoBehaviour {
 		if (isMovingOnX) {
 			// Cos(0) is 1, so a new tile starts 4.2 units to one side of the tile below and swings
 			// ±4.2 around it. Its height is always highCount.
-			currTransform.localPosition = new Vector3(prevPosition.x + Mathf.Cos(tileTransition) * -4.2000003f, highCount, currTransform.localPosition.z);
+			currTransform.localPosition = new Vector3(prevPosition.x + Mathf.Cos(tileTransition) * -(BOUND_SIZE * 1.2f), highCount, currTransform.localPosition.z);
 		} else {
-			currTransform.localPosition = new Vector3(currTransform.localPosition.x, highCount, prevPosition.z + Mathf.Cos(tileTransition) * 4.2000003f);
+			currTransform.localPosition = new Vector3(currTransform.localPosition.x, highCount, prevPosition.z + Mathf.Cos(tileTransition) * (BOUND_SIZE * 1.2f));
 		}
 	}
 
@@ -431,7 +431,7 @@ public class Stack : MonoBehaviour {
 		mainCamera.orthographicSize = orthographicSize > mainCamera.orthographicSize ? orthographicSize : 5.9f;
 
 		Vector3 position = mainCamera.transform.position;
-		mainCamera.transform.position = new Vector3(position.x, tileCount + 6.6666665f, position.z);
+		mainCamera.transform.position = new Vector3(position.x, tileCount + 20f / 3, position.z);
 		FitBackgroundToCamera();
 	}
 
