@@ -462,7 +462,7 @@ public class Stack : MonoBehaviour {
 		// Each band of 10 indices blends one gameColors entry into the next, wrapping after 80, so
 		// gameColors needs at least 8 entries. Step runs 0 to 0.9.
 		int index = colorIndex % 80;
-		float step = (float)(colorIndex % 10) * 0.1f;
+		float step = (colorIndex % 10) * 0.1f;
 
 		colorIndex++;
 		if (index < 10) {
