@@ -172,10 +172,12 @@ public class Stack : MonoBehaviour {
 	}
 
 	private void InitGame() {
-		// Destroy old tiles
+		// Destroy old tiles, with the mesh copy each one made for its colour
 		foreach (GameObject stackObject in stack) {
+			Destroy(stackObject.GetComponent<MeshFilter>().mesh);
 			Destroy(stackObject);
 		}
+		stack.Clear();
 
 		// Reset high count, tile speed and tile transition
 		highCount = 0;
